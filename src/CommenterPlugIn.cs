@@ -20,7 +20,7 @@ namespace CR_Commenter
 		private IContainer components;
 		private DateTime lastMouseClickTime = DateTime.Now;
 		private string lastMouseClickText = "";
-		public enum ActiveSectionCommentMode { CursorAtEndOfSection, CursorSomewhereInTheSection };
+		public enum ActiveSectionCommentMode { CursorAtEndOfSection, CursorSomewhereInTheSection, Keep };
 		#endregion
 
 		#region PlugIn Constructor and Overrides
@@ -332,7 +332,7 @@ namespace CR_Commenter
 				int orgLineOffset = document.Selection.ActivePoint.LineCharOffset;
 				string[] lines = document.GetLines(1, document.LineCount);
 				string newText = CommentHelper.ObfuscateCode(lines);
-				document.SetText(1, 1, lines.Length, document.EndPoint.LineLength, newText);
+				document.SetText(1, 1, lines.Length, document.EndPoint.LineLength + 1, newText);
 				document.Selection.MoveToLineAndOffset(orgLineNumber, orgLineOffset);
 			}
 		}

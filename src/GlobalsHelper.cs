@@ -15,7 +15,7 @@ namespace CR_Commenter
                 return defaultValue;
             // bool.Parse throws on any stored text other than "True" or "False", ignoring case.
             // Callers must be ready for that.
-            return bool.Parse((string)globals.get_VariableValue(name));
+            return bool.Parse((string)globals[name]);
         }
 
         internal static string[] ReadStrings(EnvDTE.Globals globals, string name, string[] defaultValue)
@@ -24,7 +24,7 @@ namespace CR_Commenter
                 return defaultValue;
             if (!globals.get_VariableExists(name))
                 return defaultValue;
-            string text = DevExpress.CodeRush.Core.CodeRush.StrUtil.DecodeText((string)globals.get_VariableValue(name));
+            string text = DevExpress.CodeRush.Core.CodeRush.StrUtil.DecodeText((string)globals[name]);
             return StringHelper.SplitMultiLineText(text);
         }
 
@@ -34,7 +34,7 @@ namespace CR_Commenter
                 return;
             // Values are stored as text, which ReadBoolean parses back. The persists flag makes
             // the value survive in the solution or project file.
-            globals.set_VariableValue(name, value.ToString());
+            globals[name] = value.ToString();
             globals.set_VariablePersists(name, true);
         }
 
@@ -45,7 +45,7 @@ namespace CR_Commenter
             // Lines are joined and then encoded. ReadStrings reverses this with DecodeText and
             // SplitMultiLineText, so the two must stay paired.
             string encodedText = DevExpress.CodeRush.Core.CodeRush.StrUtil.EncodeText(StringHelper.BuildStringFromLines(value));
-            globals.set_VariableValue(name, encodedText);
+            globals[name] = encodedText;
             globals.set_VariablePersists(name, true);
         }
     }
