@@ -47,7 +47,7 @@ namespace CR_Commenter
                 };
 
         /// <summary>
-        /// Reset by ParseAndCommentSection and ModifyCommentLine; no shown code sets it to true.
+        /// Reset by ParseAndCommentSection; set by ModifyCommentLine when it writes a label.
         /// </summary>
         internal static bool commentWasAdded = false;
 
@@ -151,7 +151,7 @@ namespace CR_Commenter
                 {
                     lines[line] = newline;
                 }
-                commentWasAdded = false;
+                commentWasAdded = true;
             }
         }
 
@@ -898,7 +898,7 @@ namespace CR_Commenter
                 {
                     // Scans forward from the section for the recorded member names. Each found
                     // member is removed from the list, so the scan ends once all are handled.
-                    for (int i = sectionStartLine; (i < remLine || remLine < sectionStartLine) && i < lines.Length &&
+                    for (int i = sectionStartLine; (i < remLine || originalRemLine < sectionStartLine) && i < lines.Length &&
                         missingXmlComments.Count > 0; i++)
                     {
                         string line = lines[i].Trim();
@@ -1024,9 +1024,7 @@ namespace CR_Commenter
                             }
                         }
                     }
-                    // If activeSection is null this throws a NullReferenceException, which is not
-                    // caught here.
-                    bool removeComment = Options.enableSectionLengthLowerLimit && !IsSectionWeForceCommentsOn(activeSection.ElementType) ?
+                    bool removeComment = Options.enableSectionLengthLowerLimit && (activeSection == null || !IsSectionWeForceCommentsOn(activeSection.ElementType)) ?
                         remLine - 1 - startIndex - 2 <= Options.sectionLengthLowerLimit : false;
                     ModifyCommentLine(sectionName, removeComment, remLine - 1, lines);
                     int removeAfterCount = remLine + 1;
