@@ -14,7 +14,8 @@ namespace Example
             "steps: a character to type, such as }\n" +
             "       a combination, such as Ctrl+6, Ctrl+Shift+3 or Ctrl+\\\n" +
             "       caret:<line>:<column>   puts the caret there\n" +
-            "       click:<line>:<column>   clicks there";
+            "       click:<line>:<column>   clicks there\n" +
+            "       select:<line>:<column>:<line>:<column>   selects from the first place to the caret at the second";
 
         public static int Main(string[] args)
         {
@@ -44,6 +45,8 @@ namespace Example
                     else
                         EditorHost.Click(int.Parse(position[1]), int.Parse(position[2]));
                 }
+                else if (position.Length == 5 && position[0] == "select")
+                    EditorHost.Select(int.Parse(position[1]), int.Parse(position[2]), int.Parse(position[3]), int.Parse(position[4]));
                 else if (step.Length == 1)
                     EditorHost.Type(step[0]);
                 else if (step.Contains("+"))

@@ -234,7 +234,7 @@ namespace CR_Commenter
 				}
 			}
 
-			if (FeatureHotkey.Get(HotkeyType.AutogenerateRegion).IsPressed(ea))
+			if (FeatureHotkey.Get(HotkeyType.AutogenerateRegion).IsPressed(ea) || FeatureHotkey.Get(HotkeyType.AutogenerateAllRegions).IsPressed(ea))
 			{
 				TextDocument doc = GetAndParseTextDocument();
 				// Regions are generated only when nothing is selected.

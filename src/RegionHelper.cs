@@ -321,22 +321,21 @@ namespace CR_Commenter
             GenerateRegions(document, activeSection, documentLines, rememberToAddRegions);
 
             bool isCpp = CodeRush.Language != null && (CodeRush.Language.Active == "C/C++");
-            int regionAddCounter = 0;
-            // Each inserted line shifts all later lines down by one. The counter adds that shift,
-            // which only works because the regions were collected in top-to-bottom order. For
-            // example, after one pair is inserted, a region at lines 10–20 gets its #region at
-            // line 12 and its #endregion at line 24.
+            // The lines are inserted from the bottom up, so that no insertion moves the place of
+            // one still to come, also for regions nested in others. Keys are twice the line that
+            // gets the new text in front of it, less one for an #endregion, which so goes above a
+            // #region in front of the same line.
+            List<KeyValuePair<int, string>> insertions = new List<KeyValuePair<int, string>>();
             foreach (RegionCode rc in rememberToAddRegions)
             {
-                document.SetText(rc.startLine + regionAddCounter, 1, rc.startLine + regionAddCounter, 1,
-                    rc.tabsText + (isCpp ? "#pragma region " : "#region ") + rc.regionName + "\r\n");
-                ++regionAddCounter;
-                // The +1 places #endregion after the element's last line, which has already been
-                // moved down by the #region line just inserted.
-                document.SetText(rc.endLine + regionAddCounter + 1, 1, rc.endLine + regionAddCounter + 1, 1,
-                    rc.tabsText + (isCpp ? "#pragma endregion" : "#endregion") + "\r\n");
-                ++regionAddCounter;
+                insertions.Add(new KeyValuePair<int, string>(rc.startLine * 2,
+                    rc.tabsText + (isCpp ? "#pragma region " : "#region ") + rc.regionName + "\r\n"));
+                // The #endregion goes in front of the line after the element's last line.
+                insertions.Add(new KeyValuePair<int, string>((rc.endLine + 1) * 2 - 1,
+                    rc.tabsText + (isCpp ? "#pragma endregion" : "#endregion") + "\r\n"));
             }
+            foreach (KeyValuePair<int, string> insertion in insertions.OrderByDescending(insertion => insertion.Key))
+                document.SetText((insertion.Key + 1) / 2, 1, (insertion.Key + 1) / 2, 1, insertion.Value);
             if (rememberToAddRegions.Count > 1)
             {
                 regionHint.Text = "Added " + rememberToAddRegions.Count + " new regions!";

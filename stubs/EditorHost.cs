@@ -64,6 +64,12 @@ namespace DevExpress.CodeRush.Core
             ActiveDocument.Selection.MoveToLineAndOffset(line, column);
         }
 
+        /// <summary>Selects from (anchorLine, anchorColumn) to the caret at (line, column).</summary>
+        public static void Select(int anchorLine, int anchorColumn, int line, int column)
+        {
+            ActiveDocument.Selection.Select(anchorLine, anchorColumn, line, column);
+        }
+
         /// <summary>Tells the plug-ins that the options' storage files were written.</summary>
         public static void ChangeOptions()
         {

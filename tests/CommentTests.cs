@@ -133,6 +133,7 @@ namespace CR_Commenter.Tests
         [Fact]
         public void CtrlSixUpdatesTheWholeFileAndGathersTheUsingsInARegion()
         {
+            WaitForEarlierRegionNamesToBeForgotten();
             Open("ShapeStore.cs", Store, 3, 1);
             EditorHost.Press("Ctrl+6");
             Assert.Contains(Lines("", "#region Using directives", "using System;", "using System.Collections.Generic;", "#endregion", "", Labelled) + "} // namespace Demo.Shapes\r\n", Text);

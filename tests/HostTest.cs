@@ -18,11 +18,7 @@ namespace CR_Commenter.Tests
 
         protected HostTest()
         {
-            EditorHost.Reset();
-            FeatureHotkey.InitializeStandardHotkeys();
-            RegionHelper.RememberAllCollapsedRegionNames();
             Directory.CreateDirectory(Folder);
-            EditorHost.SettingsFolder = Folder;
         }
 
         public void Dispose()
@@ -41,15 +37,29 @@ namespace CR_Commenter.Tests
             File.WriteAllText(Path.Combine(Folder, "CommenterOptionsPage.ini"), "[CommenterOptions]\n" + string.Join("\n", lines));
         }
 
-        /// <summary>Writes the file, opens it, puts the caret there and loads the plug-in.</summary>
-        protected void Open(string name, string text, int line = 1, int column = 1)
+        /// <summary>Writes the file, opens it (in the solution, when one is named), puts the caret
+        /// there and loads the plug-in.</summary>
+        protected void Open(string name, string text, int line = 1, int column = 1, string solution = null)
         {
+            EditorHost.Reset();
+            FeatureHotkey.InitializeStandardHotkeys();
+            RegionHelper.RememberAllCollapsedRegionNames();
+            EditorHost.SettingsFolder = Folder;
+            if (solution != null)
+                EditorHost.OpenSolution(Path.Combine(Folder, solution));
             string path = Path.Combine(Folder, name);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, text);
+            if (text != null)
+                File.WriteAllText(path, text);
             EditorHost.OpenFile(path);
             EditorHost.MoveCaret(line, column);
             EditorHost.LoadPlugIn(new CommenterPlugIn());
+        }
+
+        /// <summary>The plug-in forgets remembered region names 2.2 s after it restored them; a
+        /// test that needs them waits until an earlier test's names are forgotten.</summary>
+        protected static void WaitForEarlierRegionNamesToBeForgotten()
+        {
+            System.Threading.Thread.Sleep(2300);
         }
 
         protected static string Text
