@@ -143,25 +143,24 @@ namespace DevExpress.CodeRush.Core
         public DocumentSelection Active { get { return Exists ? EditorHost.ActiveDocument.Selection : null; } }
         public string Text { get { return Exists ? Active.Text : null; } }
 
-        /// <summary>Selects the identifier at the caret, or the one character there when it is
-        /// not part of an identifier.</summary>
+        /// <summary>Selects the word at the caret, or before it at the end of a word: a run of
+        /// identifier characters, or of other characters that are not white space.</summary>
         public void SelectWord()
         {
             TextPoint caret = Active.ActivePoint;
             string line = EditorHost.ActiveDocument.Lines[caret.Line - 1];
-            int start = Math.Min(caret.LineCharOffset - 1, line.Length), end = start;
-            Func<int, bool> isWordChar = i => i >= 0 && i < line.Length && (Char.IsLetterOrDigit(line[i]) || line[i] == '_');
-            if (!isWordChar(start) && isWordChar(start - 1))
-                start = end = start - 1;
-            if (isWordChar(start))
-            {
-                while (isWordChar(start - 1))
-                    start--;
-                while (isWordChar(end + 1))
-                    end++;
-            }
-            if (end < line.Length)
-                Active.Select(caret.Line, start + 1, caret.Line, end + 2);
+            Func<int, int> kind = i => i < 0 || i >= line.Length || Char.IsWhiteSpace(line[i]) ? 0 : Char.IsLetterOrDigit(line[i]) || line[i] == '_' ? 1 : 2;
+            int start = caret.LineCharOffset - 1;
+            if (kind(start) == 0)
+                start--;
+            int end = start, wordKind = kind(start);
+            if (wordKind == 0)
+                return;
+            while (kind(start - 1) == wordKind)
+                start--;
+            while (kind(end + 1) == wordKind)
+                end++;
+            Active.Select(caret.Line, start + 1, caret.Line, end + 2);
         }
 
         public void SelectRange(int anchorLine, int anchorColumn, int activeLine, int activeColumn)
