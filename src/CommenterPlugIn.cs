@@ -319,7 +319,7 @@ namespace CR_Commenter
 				if (document == null) return;
 				int orgLineNumber = document.Selection.ActivePoint.Line;
 				int orgLineOffset = document.Selection.ActivePoint.LineCharOffset;
-				UnitTestGenerator.GenerateAllUnitTests(document, CodeRush.Source.ActiveNamespace, namespaceHint);
+				UnitTestGenerator.GenerateAllUnitTests(document, CodeRush.Source.Active, namespaceHint);
 				document.Selection.MoveToLineAndOffset(orgLineNumber, orgLineOffset);
 			}
 

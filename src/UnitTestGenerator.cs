@@ -28,7 +28,7 @@ namespace CR_Commenter
 				{
 					// Methods under a Test(s)-named parent, or with "Test" in their name, count as
 					// existing tests and never get stubs.
-					if( (element.Parent.ElementType == LanguageElementType.Namespace && 
+					if( (element.Parent.ElementType == LanguageElementType.Class && 
 						  (element.Parent.Name.EndsWith("Tests") || element.Parent.Name.EndsWith("Test"))) || element.Name.Contains("Test"))
 					{
 						testMethodNames.Add( element.Name );

@@ -291,6 +291,7 @@ namespace DevExpress.CodeRush.StructuralParser
                     foreach (VariableDeclaratorSyntax variable in declaration.Declaration.Variables)
                     {
                         CodeElement element = Add(new CodeElement(), variable.Initializer == null ? LanguageElementType.Variable : LanguageElementType.InitializedVariable, variable.Identifier.Text, parent, declaration);
+                        Expression(element, declaration.Declaration.Type);
                         if (variable.Initializer != null)
                             Expression(element, variable.Initializer.Value);
                     }
