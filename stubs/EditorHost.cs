@@ -81,14 +81,15 @@ namespace DevExpress.CodeRush.Core
         public static void Type(char character)
         {
             bool shift = Char.IsUpper(character) || "~!@#$%^&*()_+{}|:\"<>?".IndexOf(character) >= 0;
-            if (!PressKey(character, false, false, shift))
-                return;
-            TextPoint caret = ActiveDocument.Selection.ActivePoint;
-            ActiveDocument.SetText(caret.Line, caret.LineCharOffset, caret.Line, caret.LineCharOffset, character.ToString());
-            ActiveDocument.Selection.MoveToLineAndOffset(caret.Line, caret.LineCharOffset + 1);
-            ActiveDocument.ParseIfTextChanged();
-            EditorCharacterTypedEventArgs typed = new EditorCharacterTypedEventArgs { Character = character };
-            plugIns.ForEach(plugIn => plugIn.RaiseEditorCharacterTyped(typed));
+            if (PressKey(character, false, false, shift))
+            {
+                TextPoint caret = ActiveDocument.Selection.ActivePoint;
+                ActiveDocument.SetText(caret.Line, caret.LineCharOffset, caret.Line, caret.LineCharOffset, character.ToString());
+                ActiveDocument.Selection.MoveToLineAndOffset(caret.Line, caret.LineCharOffset + 1);
+                ActiveDocument.ParseIfTextChanged();
+                EditorCharacterTypedEventArgs typed = new EditorCharacterTypedEventArgs { Character = character };
+                plugIns.ForEach(plugIn => plugIn.RaiseEditorCharacterTyped(typed));
+            }
             Idle();
         }
 
