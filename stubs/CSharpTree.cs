@@ -28,9 +28,10 @@ namespace DevExpress.CodeRush.StructuralParser
         {
             SyntaxTree tree = CSharpSyntaxTree.ParseText(text, options);
             CompilationUnitSyntax root = (CompilationUnitSyntax)tree.GetRoot();
-            SourceFile file = new CSharpTree(tree, document).Make(new SourceFile(), LanguageElementType.SourceFile, null, null, 0, text.Length);
+            CSharpTree builder = new CSharpTree(tree, document);
+            SourceFile file = builder.Make(new SourceFile(), LanguageElementType.SourceFile, null, null, 0, text.Length);
             file.StartLine = file.StartOffset = 1;
-            new CSharpTree(tree, document).Members(file, root.Members);
+            builder.Members(file, root.Members);
             return file;
         }
 

@@ -135,11 +135,9 @@ namespace DevExpress.CodeRush.Core
             get
             {
                 List<LanguageElement> types = new List<LanguageElement>();
+                TextDocument open = EditorHost.ActiveDocument;
                 foreach (string file in Documents.Where(File.Exists))
-                {
-                    TextDocument open = EditorHost.ActiveDocument;
                     CollectTypes(open != null && open.FullName == file ? open.FileNode : CSharpTree.Build(null, File.ReadAllText(file)), types);
-                }
                 return types;
             }
         }
