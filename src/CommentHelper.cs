@@ -1184,7 +1184,7 @@ namespace CR_Commenter
                     if (!line.EndsWith(";") && !line.EndsWith("}"))
                         code.Append(" ");
                 }
-                if (line.StartsWith("*/"))
+                if (line.EndsWith("*/"))
                     inComment = false;
                 if (line.StartsWith("#endif") || line.StartsWith("#endregion"))
                     inUnitTestingRegion = false;

@@ -44,7 +44,7 @@ namespace CR_Commenter.Tests
         [Fact]
         public void CompactCodeReplacesTheWholeFile()
         {
-            Open("Calculator.cs", Source.TrimEnd());
+            Open("Calculator.cs", "/*\r\n * Demo\r\n */\r\n/* Licence: MIT */\r\n" + Source.TrimEnd());
             EditorHost.Press("Ctrl+\\");
             Assert.Equal("using System;namespace Demo { public class Calculator { public int Add(int first,int second) { return first+second; }}}", Text);
         }
