@@ -183,14 +183,14 @@ namespace CR_Commenter
                                         detailCount = 0;
 
                                         if (section.ElementType == LanguageElementType.Conditional &&
-                                            lines[section.StartLine - 1].Trim().StartsWith("if"))
+                                            lines[section.StartLine - 1].Trim().StartsWith("if") && lines[section.StartLine - 1].Trim().Length > 2)
                                         {
                                             detailNames = new string[1];
                                             // Skips past the "if" keyword, then Substring(1) drops
                                             // the next character, assumed to be the opening
                                             // parenthesis; extra leading parentheses are stripped
-                                            // by the loop below. A line shorter than three
-                                            // characters after trimming would throw here.
+                                            // by the loop below. A keyword alone on its line, with
+                                            // the condition on the next, is left without details.
                                             string parameterName = lines[section.StartLine - 1].Trim().Substring(2).Trim().Substring(1).Trim();
 
                                             while (parameterName.StartsWith("("))
@@ -203,7 +203,7 @@ namespace CR_Commenter
                                             detailCount++;
                                         }
                                         else if (section.ElementType == LanguageElementType.ForLoop &&
-                                            lines[section.StartLine - 1].Trim().StartsWith("for"))
+                                            lines[section.StartLine - 1].Trim().StartsWith("for") && lines[section.StartLine - 1].Trim().Length > 3)
                                         {
                                             detailNames = new string[1];
                                             char[] trimChars1 = new char[] { ' ', '=', '<', '>', '!', '(', ')', '\n', '\r' };
@@ -215,7 +215,7 @@ namespace CR_Commenter
                                             detailCount++;
                                         }
                                         else if (section.ElementType == LanguageElementType.WhileLoop &&
-                                            lines[section.StartLine - 1].Trim().StartsWith("while"))
+                                            lines[section.StartLine - 1].Trim().StartsWith("while") && lines[section.StartLine - 1].Trim().Length > 5)
                                         {
                                             detailNames = new string[1];
                                             char[] trimChars1 = new char[] { ' ', '=', '<', '>', '!', '(', ')', '\n', '\r' };

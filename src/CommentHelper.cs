@@ -259,9 +259,9 @@ namespace CR_Commenter
         {
             try
             {
-                // Used as the template for C-style files; Python and Lua get a rebuilt copy, so
-                // Options.HeaderComment itself is never modified here.
-                string[] headerComment = Options.HeaderComment;
+                // A copy is the template for C-style files, and Python and Lua get a rebuilt one,
+                // so a kept creation date never changes Options.HeaderComment for other files.
+                string[] headerComment = (string[])Options.HeaderComment.Clone();
                 bool isPython = CodeRushHelper.IsPyFile(document), isLua = CodeRushHelper.IsLuaFile(document);
                 bool multiLineComment = headerComment[0].Trim().StartsWith("/*");
                 string truncated_lines0 = "//";
@@ -453,10 +453,8 @@ namespace CR_Commenter
                     if (rewrite_lines > 0 && rewrite_lines + 1 < lines.Length && lines[rewrite_lines] == "") 
                         rewrite_lines++; // Buffer to not have 2 comment-seperating lines in a row
                 }
-                // Sized so both branches fit. Because rewrite_lines is subtracted while the insert
-                // branch still copies every line, it relies on rewrite_lines being at most the
-                // number of template lines dropped below.
-                string[] withOutBlanks = new string[lines.Length + headerComment.Length - rewrite_lines];
+                // Sized so both branches fit: the insert branch copies every line below the header.
+                string[] withOutBlanks = new string[lines.Length + headerComment.Length];
                 int j2 = 0;
                 for (int i = 0; i < headerComment.Length; i++)
                 {

@@ -347,7 +347,7 @@ namespace CR_Commenter
 					if (node.Name == className) return node.ParentPath;
 				}
 			}
-			// Two passes: pass 0 takes only assemblies whose path starts with "System", pass 1
+			// Two passes: pass 0 takes only assemblies whose file name starts with "System", pass 1
 			// takes all the others.
 			for (int loop = 0; loop < 2; loop++)
 			{
@@ -371,7 +371,7 @@ namespace CR_Commenter
 					// If file was not searched from bin -folder, get it from model
 					if (string.IsNullOrEmpty(assemblyPath)) assemblyPath = assemblyReference.AssemblyModel.Assembly.FilePath;
 					// First round search System assemblies and the second round other libraries
-					if (assemblyPath.StartsWith("System") == (loop == 0))
+					if (Path.GetFileName(assemblyPath).StartsWith("System") == (loop == 0))
 					{
 						Assembly assembly = Assembly.LoadFrom(assemblyPath);
 						foreach (Type type in assembly.GetTypes())

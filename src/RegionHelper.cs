@@ -87,6 +87,11 @@ namespace CR_Commenter
                     string text = lines[i].Trim();
                     if (!text.StartsWith("using ") &&
                         !text.StartsWith("#include")) continue;
+                    // Indented lines ending in a semicolon that the scan counted in go on the
+                    // directive above them, as they do when it is split over lines.
+                    while (i < lastUsingLine && !lines[i + 1].Trim().StartsWith("using") &&
+                           (lines[i + 1].StartsWith("\t") || lines[i + 1].StartsWith("  ")) && lines[i + 1].Trim().EndsWith(";"))
+                        text += " " + lines[++i].Trim();
 
                     // Avoid comparing semi-colons
                     string directiveText = text.EndsWith(";") ? text.Substring(0, text.Length - 1) : text;
@@ -399,11 +404,14 @@ namespace CR_Commenter
 
         public static void RememberAllCollapsedRegionNames()
         {
-            remCollapsedRegionNames.Clear();
-            removeRememberedRegions = true;
-            foreach (LanguageElement r in CollectRegions())
+            lock (remCollapsedRegionNames)
             {
-                if (r.Collapsed) remCollapsedRegionNames.Add(r.Name);
+                remCollapsedRegionNames.Clear();
+                removeRememberedRegions = true;
+                foreach (LanguageElement r in CollectRegions())
+                {
+                    if (r.Collapsed) remCollapsedRegionNames.Add(r.Name);
+                }
             }
         }
 

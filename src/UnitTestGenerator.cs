@@ -108,7 +108,7 @@ namespace CR_Commenter
 			// Walks up from the class end to the first line starting with one tab and a closing
 			// brace, taken as the class's closing brace; stops at line 0 or past the text's end.
 			for( ; lastLineOfClass > 0 && lastLineOfClass < sections.Length && !sections[ lastLineOfClass].StartsWith("\t}"); lastLineOfClass--);
-			if( !sections[ lastLineOfClass].StartsWith("\t}"))
+			if( lastLineOfClass >= sections.Length || !sections[ lastLineOfClass].StartsWith("\t}"))
 			{
 				namespaceHint.Text = "Sorry, unable to add unit tests. File is not formated correctly!";
 				namespaceHint.PointToCaret();

@@ -128,6 +128,11 @@ namespace CR_Commenter.Tests
             string[] lines = TextLines;
             Assert.Equal(new[] { "\t\t\t\t} // foreach", "\t\t\t} // else", "\t\t}" }, new[] { lines[46], lines[47], lines[48] });
             Assert.Equal("\t\t\t}", lines[36]);
+
+            Settings("OnlyMethodParameters=False");
+            Open("Loop.cs", Lines("class Loop", "{", "\tvoid Run(int size)", "\t{", "\t\tfor", "\t\t\t(int i = 0; i < size; i++)", "\t\t{", "\t\t\tsize++;", "\t\t}", "\t}", "}"), 8, 4);
+            EditorHost.Press("Ctrl+1");
+            Assert.Contains("\t\t} // for\r\n", Text);
         }
 
         [Fact]
@@ -141,6 +146,10 @@ namespace CR_Commenter.Tests
             string text = Text.Substring(Text.IndexOf("#region"));
             EditorHost.Press("Ctrl+6");
             Assert.Equal(text, Text.Substring(Text.IndexOf("#region")));
+
+            Open("ShapeStore.cs", Store.Replace("using System;", "using Names =\r\n\tSystem.Collections.Generic.List<string>;"), 3, 1);
+            EditorHost.Press("Ctrl+6");
+            Assert.Contains(Lines("using System.Collections.Generic;", "using Names = System.Collections.Generic.List<string>;", "#endregion"), Text);
         }
 
         [Fact]

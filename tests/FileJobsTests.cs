@@ -28,6 +28,15 @@ namespace CR_Commenter.Tests
             EditorHost.Press("Ctrl+8");
             Assert.Equal(lines.Length, TextLines.Length);
             Assert.Equal(lines[2], TextLines[2]);
+
+            Open("Old.cs", Lines("// File: Old.cs", "// Path: ", "// Creation date: 1/2/2003", "// Last modified: ", "// Namespace: ", "", "class Old", "{", "}"));
+            EditorHost.Press("Ctrl+8");
+            Assert.Equal("// Creation date: 1/2/2003", TextLines[2]);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(Folder, "New.cs"), "// New file\r\n// by hand\r\nclass New\r\n{\r\n}\r\n");
+            EditorHost.OpenFile(System.IO.Path.Combine(Folder, "New.cs"));
+            EditorHost.Press("Ctrl+8");
+            Assert.StartsWith("// Creation date: " + DateTime.Now.ToShortDateString(), TextLines[2]);
+            Assert.Equal(Lines("", "// New file", "// by hand", "class New"), Lines(TextLines[5], TextLines[6], TextLines[7], TextLines[8]));
         }
 
         [Fact]
