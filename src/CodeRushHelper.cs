@@ -325,7 +325,7 @@ namespace CR_Commenter
             // properties and structs, and the first match wins.
             for (int i = 0; i < rootNode.Nodes.Count; i++)
             {
-                LanguageElement childNode = (LanguageElement)rootNode.Nodes[i];
+                LanguageElement childNode = rootNode.Nodes[i];
                 if (childNode.ElementType == LanguageElementType.Namespace
                    || childNode.ElementType == LanguageElementType.Class
                    || childNode.ElementType == LanguageElementType.Method

@@ -63,8 +63,7 @@ namespace CR_Commenter
             // LastIndexOf returns -1 when the line has no brace, so leftOfToken becomes empty and
             // the whole line counts as the right part.
             string leftOfToken = rightOfToken.Substring(0, endOfToken + 1);
-            // TrimStart with an empty array trims whitespace, like TrimStart().
-            string rightOfTokenTrimmed = rightOfToken.Substring(endOfToken + 1).TrimStart(new char[] { });
+            string rightOfTokenTrimmed = rightOfToken.Substring(endOfToken + 1).TrimStart();
             bool existingComment = rightOfTokenTrimmed.StartsWith("//");
             // Starts as "any comment present" and is narrowed below; true means the comment is
             // treated as one this add-in wrote and may be replaced.
@@ -115,7 +114,7 @@ namespace CR_Commenter
                     lines[line] = leftOfToken;
             }
             else if (rightOfTokenTrimmed.Length == 0 || existingCommentEmpty || 
-                (FeatureHotkey.Get(HotkeyType.AllowReplacingComments).Enabled && existingComment != false))
+                (FeatureHotkey.Get(HotkeyType.AllowReplacingComments).Enabled && existingComment))
             {
                 // add a line is comment length not 0
                 string newline = leftOfToken + " // " + comment;
@@ -217,13 +216,13 @@ namespace CR_Commenter
             // element types get past this check.
             if (!section.GetType().IsSubclassOf(typeof(DelimiterCapableBlock)))
                 return; // only these have blocks
-            DelimiterCapableBlock block = ((DelimiterCapableBlock)section);
+            DelimiterCapableBlock block = (DelimiterCapableBlock)section;
             if (block.HasDelimitedBlock || section.ElementType == LanguageElementType.Method)
             {
                 // StartLine/EndLine and the offsets are 1-based, hence the -1s; the +1 on the end
                 // offset includes the last character in the slice.
                 string section_code = StringHelper.BuildStringFromLines(lines, section.StartLine - 1, section.StartOffset - 1,
-                    section.EndLine - 1, section.EndOffset - 1 + 1, "\r\n").TrimEnd(new char[] { });
+                    section.EndLine - 1, section.EndOffset - 1 + 1, "\r\n").TrimEnd();
                 // Cuts off a trailing "//" or "/" after the brace, so the "}" check below also
                 // holds for a brace that already has an empty or partial comment.
                 if (section_code.EndsWith("} //"))

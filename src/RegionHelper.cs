@@ -221,7 +221,7 @@ namespace CR_Commenter
                             if ((prevStatement.ParentRegion != null) &&
                                 ((prevStatement.ParentRegion.StartLine >= (newStartLine - 1) && prevStatement.ParentRegion.EndLine <= section.EndLine + 1) ||
                                 (prevStatement.ParentRegion.StartLine <= newStartLine && prevStatement.ParentRegion.EndLine >= section.EndLine &&
-                                 StringHelper.Contains(prevStatement.ParentRegion.Name, new string[5]{ section.Name,
+                                 StringHelper.Contains(prevStatement.ParentRegion.Name, new string[] { section.Name,
                                                                                                   section.ClassName == null ? "ctor" : section.ClassName,
                                                                                                   "Constructor",
                                                                                                   "Constructors",
@@ -289,7 +289,7 @@ namespace CR_Commenter
                     activeSection = CodeRush.Source.Active;
                     for (int i = 0; i < activeSection.Nodes.Count; ++i)
                     {
-                        LanguageElement elem = (LanguageElement)activeSection.Nodes[i];
+                        LanguageElement elem = activeSection.Nodes[i];
                         if (elem.ElementType == LanguageElementType.Namespace)
                         {
                             activeSection = elem;

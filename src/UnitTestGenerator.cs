@@ -74,7 +74,7 @@ namespace CR_Commenter
 					{
 						for( int i = 0; i < activeSection.Nodes.Count; i++)
 						{
-							LanguageElement childElement = (LanguageElement)activeSection.Nodes[i];
+							LanguageElement childElement = activeSection.Nodes[i];
 							if( childElement.ElementType == LanguageElementType.Class)
 							{
 								activeSection = childElement;
