@@ -272,11 +272,10 @@ namespace CR_Commenter
                     {
                         for (int i = 1; i < headerComment.Length - 1; i++) // Options.HeaderComment[1] through Options.HeaderComment[Options.HeaderComment.Length - 2]
                             headerComment[i] = truncated_lines0 + Options.HeaderComment[i];
-                        string Options_HeaderComment_0 = Options.HeaderComment[0];
-                        headerComment[0] = Options_HeaderComment_0.Remove(Options_HeaderComment_0.IndexOf("/*"), 2);
-                        string Options_HeaderComment_last = Options.HeaderComment[headerComment.Length - 1];
-                        if (Options_HeaderComment_last.IndexOf("*/") >= 0)
-                            headerComment[headerComment.Length - 1] = Options_HeaderComment_last.Substring(0, Options_HeaderComment_last.LastIndexOf("*/"));
+                        headerComment[0] = Options.HeaderComment[0].Remove(Options.HeaderComment[0].IndexOf("/*"), 2);
+                        string last_template_line = Options.HeaderComment[headerComment.Length - 1];
+                        if (last_template_line.IndexOf("*/") >= 0)
+                            headerComment[headerComment.Length - 1] = last_template_line.Substring(0, last_template_line.LastIndexOf("*/"));
                     }
                     else
                     {
@@ -611,8 +610,7 @@ namespace CR_Commenter
             while (checkLineNum > 0) // check all lines
             {
                 string line = lines[checkLineNum].Trim();
-                bool upTill1 = line.StartsWith("// ");
-                if (upTill1)
+                if (line.StartsWith("// "))
                     comments.Add(line.Substring(2).Trim());
                 else
                 {
@@ -864,10 +862,6 @@ namespace CR_Commenter
                 // declaration, the starting point CommentSection expects.
                 int firstLine = sectionStartLine - 2;
                 int originalRemLine = remLine;
-                // Always 0 here, since remLine has just been copied into originalRemLine.
-                int addLines = remLine - originalRemLine;
-                int shiftLinesAt = firstLine;
-                string[] linesArray = lines;
                 int addLinesWhenInserting = 0;
                 string functionName = activeSection.PathSegment;
                 bool publicClassMethod = true;
@@ -888,7 +882,7 @@ namespace CR_Commenter
                     else
                         publicClassMethod = false;
                 }
-                CommentSection(shiftLinesAt, linesArray, ref remLine, addLinesWhenInserting, functionName, 
+                CommentSection(firstLine, lines, ref remLine, addLinesWhenInserting, functionName, 
                     publicClassMethod, rememberedIsConstructor, activeSection.ElementType,
                     rememberedSectionDetailNodes, document);
                 if (missingXmlComments.Count > 0)
@@ -911,7 +905,7 @@ namespace CR_Commenter
                         {
                             bool breakAfterFirst = false;
                             foreach(string word in words)
-                                if (word == missingComment.name && i >= missingComment.minimumLine + addLines)
+                                if (word == missingComment.name && i >= missingComment.minimumLine)
                                 {
                                     // Removing from the list inside its foreach is only allowed
                                     // because both loops are left right after; otherwise the
