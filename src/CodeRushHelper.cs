@@ -110,11 +110,11 @@ namespace CR_Commenter
                         // Get the full condition for the if clause
                         ConditionalExpression conditional = (ConditionalExpression)section;
 
-                        char[] trimChars1 = new char[] { ' ', '=', '<', '>', '!', '(', ')', '\n', '\r' };
+                        char[] separators = new char[] { ' ', '=', '<', '>', '!', '(', ')', '\n', '\r' };
                         // Keeps only the text before the first operator, space or parenthesis, so
                         // "x >= 5" becomes "x" and "!done" gives an empty string, which adds
                         // nothing to the label.
-                        String parameterName = conditional.Condition.ToString().Split(trimChars1)[0];
+                        String parameterName = conditional.Condition.ToString().Split(separators)[0];
 
                         if (parameterName.Length > 0)
                         {
@@ -198,30 +198,30 @@ namespace CR_Commenter
                                                 parameterName = parameterName.Substring(1);
                                             }
 
-                                            char[] trimChars1 = new char[] { ' ', '=', '<', '>', '!', '(', ')', '\n', '\r' };
-                                            detailNames[detailCount] = parameterName.Split(trimChars1)[0];
+                                            char[] separators = new char[] { ' ', '=', '<', '>', '!', '(', ')', '\n', '\r' };
+                                            detailNames[detailCount] = parameterName.Split(separators)[0];
                                             detailCount++;
                                         }
                                         else if (section.ElementType == LanguageElementType.ForLoop &&
                                             lines[section.StartLine - 1].Trim().StartsWith("for") && lines[section.StartLine - 1].Trim().Length > 3)
                                         {
                                             detailNames = new string[1];
-                                            char[] trimChars1 = new char[] { ' ', '=', '<', '>', '!', '(', ')', '\n', '\r' };
+                                            char[] separators = new char[] { ' ', '=', '<', '>', '!', '(', ')', '\n', '\r' };
                                             // Same pattern as the if case: drop "for", drop one
                                             // character assumed to be "(", then keep the text up
                                             // to the first operator, space or parenthesis. For
                                             // "for (int i = 0; ...)" this yields "int".
-                                            detailNames[detailCount] = lines[section.StartLine - 1].Trim().Substring(3).Trim().Substring(1).Trim().Split(trimChars1)[0];
+                                            detailNames[detailCount] = lines[section.StartLine - 1].Trim().Substring(3).Trim().Substring(1).Trim().Split(separators)[0];
                                             detailCount++;
                                         }
                                         else if (section.ElementType == LanguageElementType.WhileLoop &&
                                             lines[section.StartLine - 1].Trim().StartsWith("while") && lines[section.StartLine - 1].Trim().Length > 5)
                                         {
                                             detailNames = new string[1];
-                                            char[] trimChars1 = new char[] { ' ', '=', '<', '>', '!', '(', ')', '\n', '\r' };
+                                            char[] separators = new char[] { ' ', '=', '<', '>', '!', '(', ')', '\n', '\r' };
                                             // Drops "while" and the opening parenthesis; "while
                                             // (count > 0)" gives "count".
-                                            detailNames[detailCount] = lines[section.StartLine - 1].Trim().Substring(5).Trim().Substring(1).Trim().Split(trimChars1)[0];
+                                            detailNames[detailCount] = lines[section.StartLine - 1].Trim().Substring(5).Trim().Substring(1).Trim().Split(separators)[0];
                                             detailCount++;
                                         }
                                     }
@@ -361,9 +361,9 @@ namespace CR_Commenter
 
             // Extensions of languages with C-like brace syntax; matching is delegated to
             // StringHelper.Compare.
-            String[] csExtenstions = new String[] { "cs", "c", "cpp", "h", "hpp", "java", "fx", "js" };
+            String[] csExtensions = new String[] { "cs", "c", "cpp", "h", "hpp", "java", "fx", "js" };
 
-            return StringHelper.Compare(fileExt, csExtenstions);
+            return StringHelper.Compare(fileExt, csExtensions);
         }
 
         public static bool IsPyFile(TextDocument document)

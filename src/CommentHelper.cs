@@ -263,15 +263,15 @@ namespace CR_Commenter
                 string[] headerComment = (string[])Options.HeaderComment.Clone();
                 bool isPython = CodeRushHelper.IsPyFile(document), isLua = CodeRushHelper.IsLuaFile(document);
                 bool multiLineComment = headerComment[0].Trim().StartsWith("/*");
-                string truncated_lines0 = "//";
+                string line_comment_prefix = "//";
                 if (isPython || isLua)
                 {
-                    truncated_lines0 = isPython ? "# " : "-- ";
+                    line_comment_prefix = isPython ? "# " : "-- ";
                     headerComment = new string[Options.HeaderComment.Length];
                     if (multiLineComment)
                     {
                         for (int i = 1; i < headerComment.Length - 1; i++) // Options.HeaderComment[1] through Options.HeaderComment[Options.HeaderComment.Length - 2]
-                            headerComment[i] = truncated_lines0 + Options.HeaderComment[i];
+                            headerComment[i] = line_comment_prefix + Options.HeaderComment[i];
                         headerComment[0] = Options.HeaderComment[0].Remove(Options.HeaderComment[0].IndexOf("/*"), 2);
                         string last_template_line = Options.HeaderComment[headerComment.Length - 1];
                         if (last_template_line.IndexOf("*/") >= 0)
@@ -283,22 +283,22 @@ namespace CR_Commenter
                         // the language prefix; empty lines stay empty.
                         for (int i = 0; i < headerComment.Length; i++)
                             if (Options.HeaderComment[i].Length > 0)
-                                headerComment[i] = truncated_lines0 + Options.HeaderComment[i].TrimStart(new char[] { '/', ' ' });
+                                headerComment[i] = line_comment_prefix + Options.HeaderComment[i].TrimStart(new char[] { '/', ' ' });
                             else
                                 headerComment[i] = "";
                     }
                 }
-                // truncated_lines is the literal text of the header's first line before any
+                // header_start is the literal text of the header's first line before any
                 // placeholder; it is used to detect an existing header.
-                string truncated_lines = headerComment[0];
-                if (truncated_lines.IndexOf("%") >= 0)
-                    truncated_lines = truncated_lines.Substring(0, truncated_lines.IndexOf("%"));
+                string header_start = headerComment[0];
+                if (header_start.IndexOf("%") >= 0)
+                    header_start = header_start.Substring(0, header_start.IndexOf("%"));
                 bool write_new_code = true; // delete and write new
                 int rewrite_lines = 0; // count of same lines
                 // Each value below is fetched in its own try block, so a failure leaves that
                 // placeholder empty without losing the others.
                 string project = "", file = "", file_no_ext = "", namespace_ = "", class_ = "", path = "";
-                string vm_lines = "", file_size = "", created = "", modified = "", username = "", computername = "";
+                string line_count = "", file_size = "", created = "", modified = "", username = "", computername = "";
                 string current_year = "", created_year = "";
                 try { project = document.Project.Name; }
                 catch { }
@@ -328,7 +328,7 @@ namespace CR_Commenter
                 catch { }
                 try { file_size = StringHelper.WriteKbMbGbNumber(document.Size); }
                 catch { }
-                try { vm_lines = document.LineCount.ToString(); }
+                try { line_count = document.LineCount.ToString(); }
                 catch { }
                 try
                 {
@@ -374,7 +374,7 @@ namespace CR_Commenter
                 // An existing header whose first line starts with the template's fixed prefix is
                 // replaced in full. rewrite_lines counts how many of the leading lines match some
                 // template line by up to their first 6 characters.
-                if (lines[0].StartsWith(truncated_lines)) // check if the already written header has correct size and positions
+                if (lines[0].StartsWith(header_start)) // check if the already written header has correct size and positions
                 {
                     write_new_code = true; // delete again, but in new style
                     for (int i = 0; i < headerComment.Length; i++)
@@ -386,40 +386,39 @@ namespace CR_Commenter
                             }
                     // preserve creation date
                     int replace_creation_date_index = -1;
-                    // Despite its name, this holds the index of the template line containing
-                    // %creation date%, or -1 when there is none.
-                    int replace_creation_date_length = -1;
+                    // The template line containing %creation date%, or -1 when there is none.
+                    int replace_creation_date_line = -1;
                     for (int i = 0; i < headerComment.Length; i++)
                     {
                         replace_creation_date_index = headerComment[i].IndexOf("%creation date%");
                         if (replace_creation_date_index >= 0)
                         {
-                            replace_creation_date_length = i;
+                            replace_creation_date_line = i;
                             break;
                         }
                     }
-                    if (replace_creation_date_length >= 0) // if creation date replace needed - line exists
+                    if (replace_creation_date_line >= 0) // if creation date replace needed - line exists
                     {
                         int index_for_creation_date = -1;
                         // Looks for the old header line with the same fixed text before the
                         // placeholder. It is copied over the template line, so the original
                         // creation date survives rewrites. Both this check and the loop below
                         // assume the document has at least as many lines as the template.
-                        if (lines[replace_creation_date_length].StartsWith(headerComment[replace_creation_date_length].Substring(0, replace_creation_date_index)))
+                        if (lines[replace_creation_date_line].StartsWith(headerComment[replace_creation_date_line].Substring(0, replace_creation_date_index)))
                         {
-                            index_for_creation_date = replace_creation_date_length; // first try same lines for speed and then look everywhere
+                            index_for_creation_date = replace_creation_date_line; // first try same lines for speed and then look everywhere
                         }
                         else
                         {
                             for (int i = 0; i < headerComment.Length; i++)
-                                if (lines[i].StartsWith(headerComment[replace_creation_date_length].Substring(0, replace_creation_date_index)))
+                                if (lines[i].StartsWith(headerComment[replace_creation_date_line].Substring(0, replace_creation_date_index)))
                                 {
                                     index_for_creation_date = i;
                                     break; // first find is also the right one
                                 }
                         }
                         if (index_for_creation_date >= 0) // found existing version that should be held
-                            headerComment[replace_creation_date_length] = lines[index_for_creation_date];
+                            headerComment[replace_creation_date_line] = lines[index_for_creation_date];
                     }
                 }
                 else
@@ -435,7 +434,7 @@ namespace CR_Commenter
                         // Counting stops at the first line that is outside a block comment, is not
                         // a line comment and doesn't equal the template line. Empty template lines
                         // also end the run.
-                        if (!multi_line_comment && !lines[i].StartsWith(truncated_lines0) && 
+                        if (!multi_line_comment && !lines[i].StartsWith(line_comment_prefix) && 
                             (i >= headerComment.Length || 
                              headerComment[i].Trim().Length <= 0 || 
                              !(lines[i] == headerComment[i])
@@ -452,34 +451,34 @@ namespace CR_Commenter
                         rewrite_lines++; // Buffer to not have 2 comment-seperating lines in a row
                 }
                 // Sized so both branches fit: the insert branch copies every line below the header.
-                string[] withOutBlanks = new string[lines.Length + headerComment.Length];
-                int j2 = 0;
+                string[] new_lines = new string[lines.Length + headerComment.Length];
+                int written_lines = 0;
                 for (int i = 0; i < headerComment.Length; i++)
                 {
-                    withOutBlanks[j2] = headerComment[i].Replace("%project%", project).Replace("%file%", file)
+                    new_lines[written_lines] = headerComment[i].Replace("%project%", project).Replace("%file%", file)
                         .Replace("%file no ext%", file_no_ext).Replace("%path%", path)
                         .Replace("%namespace%", namespace_).Replace("%class%", class_)
-                        .Replace("%lines%", vm_lines).Replace("%size of file%", file_size)
+                        .Replace("%lines%", line_count).Replace("%size of file%", file_size)
                         .Replace("%creation date%", created).Replace("%last modified%", modified)
                         .Replace("%user name%", username).Replace("%computer name%", computername)
                         .Replace("%years%", years).Replace("%year created%", created_year).Replace("%year modified%", current_year);
                     // The template line "// Namespace: " is dropped when neither a namespace nor a
                     // class name was found. The next template line then overwrites its slot.
                     if (namespace_ == "" && class_ == "" && // avoid outputting Namespace and Class if both empty
-                        withOutBlanks[j2].StartsWith("// Namespace: "))
-                        j2--; // unwrite that line
-                    j2++;
+                        new_lines[written_lines].StartsWith("// Namespace: "))
+                        written_lines--; // unwrite that line
+                    written_lines++;
                 }
                 // Number of header lines actually produced after any dropped Namespace line.
-                int new_replace_length = j2;
+                int new_replace_length = written_lines;
                 if (!write_new_code)
                 {
                     for (int i = 0; i < lines.Length; i++)
                     {
-                        withOutBlanks[j2] = lines[i];
-                        j2++;
+                        new_lines[written_lines] = lines[i];
+                        written_lines++;
                     }
-                    lines = withOutBlanks;
+                    lines = new_lines;
                     remLine += new_replace_length;
                     // Inserts the header at 1,1 without replacing anything. The full lines array
                     // and remLine are updated so callers keep pointing at the same code.
@@ -489,7 +488,7 @@ namespace CR_Commenter
                 {
                     // Replaces the first rewrite_lines document lines with the new header. remLine
                     // and lines are not adjusted in this branch.
-                    document.SetText(1, 1, rewrite_lines + 1, 1, StringHelper.BuildStringFromLines(withOutBlanks, 0, 
+                    document.SetText(1, 1, rewrite_lines + 1, 1, StringHelper.BuildStringFromLines(new_lines, 0, 
                         new_replace_length - 1, "\r\n") + "\r\n");
                 }
             }
@@ -509,13 +508,13 @@ namespace CR_Commenter
                 for (int n = 0; n < KnownAbbreviations.Length / 2; n++)
                     if (StringHelper.Compare(split, KnownAbbreviations[n * 2]))
                     {
-                        string ab = KnownAbbreviations[n * 2 + 1];
+                        string replacement = KnownAbbreviations[n * 2 + 1];
                         if (first)
-                            ab = StringHelper.ToUpper(ab[0]) + ab.Substring(1);
+                            replacement = StringHelper.ToUpper(replacement[0]) + replacement.Substring(1);
                         // String.Replace swaps every occurrence of the word as a substring,
                         // including inside longer words. Example: "no" would also change the "no"
                         // inside "node".
-                        text = text.Replace(split, ab);
+                        text = text.Replace(split, replacement);
                     }
                 first = false;
             }
@@ -822,9 +821,9 @@ namespace CR_Commenter
                         foreach (XmlParameter text in texts)
                             if (text.foundParameter)
                             {
-                                string[] texts2 = StringHelper.SplitMultiLineText(text.text);
-                                foreach(string text3 in texts2)
-                                    replaceText += freespaceBeginningSize + text3 + "\r\n";
+                                string[] textLines = StringHelper.SplitMultiLineText(text.text);
+                                foreach(string textLine in textLines)
+                                    replaceText += freespaceBeginningSize + textLine + "\r\n";
                             }
                         if (returns.Length > 0)
                             replaceText += freespaceBeginningSize + returns + "\r\n";
@@ -1139,9 +1138,9 @@ namespace CR_Commenter
         {
             StringBuilder code = new StringBuilder();
             bool inComment = false, inUnitTestingRegion = false;
-            foreach (string linesMulti in inputLines)
+            foreach (string inputLine in inputLines)
             {
-                string line = linesMulti.Trim(); // replaces tab too
+                string line = inputLine.Trim(); // replaces tab too
                 if (line.StartsWith("/*"))
                     inComment = true;
                 // Test code is skipped until the next #endif or #endregion. A test class without

@@ -16,10 +16,10 @@ namespace CR_Commenter
             {
                 // Alias directives contain "=" and always sort after plain directives, so they end
                 // up at the bottom of the block.
-                bool is1 = s1.Contains("=");
-                bool is2 = s2.Contains("=");
-                if (is1 && !is2) return 1;
-                if (!is1 && is2) return -1;
+                bool isAlias1 = s1.Contains("=");
+                bool isAlias2 = s2.Contains("=");
+                if (isAlias1 && !isAlias2) return 1;
+                if (!isAlias1 && isAlias2) return -1;
 
                 // When one directive is a prefix of the other, the longer one sorts after it, so
                 // "using System" precedes "using System.Text" before the ordinal comparison
@@ -40,7 +40,7 @@ namespace CR_Commenter
             try
             {
                 bool regionStart = false;
-                int codeLine = -1;
+                int firstUsingLine = -1;
                 int lastUsingLine = -1;
                 for (int i = 0; i < lines.Length; i++)
                 {
@@ -48,15 +48,15 @@ namespace CR_Commenter
                     if (text.StartsWith("using") ||
                         text.StartsWith("#include"))
                     {
-                        if (codeLine == -1) codeLine = i;
+                        if (firstUsingLine == -1) firstUsingLine = i;
                         lastUsingLine = i;
                     }
                     else if ((lines[i].StartsWith("\t") || lines[i].StartsWith("  ")) &&
-                             text.EndsWith(";") && codeLine >= 0)
+                             text.EndsWith(";") && firstUsingLine >= 0)
                     {
                         lastUsingLine = i;
                     }
-                    else if (text.StartsWith("#region") && codeLine == -1)
+                    else if (text.StartsWith("#region") && firstUsingLine == -1)
                     {
                         regionStart = true;
                     }
@@ -82,7 +82,7 @@ namespace CR_Commenter
 
                 // Rearrange using statements alphabeticaly
                 List<string> usingDirectives = new List<string>();
-                for (int i = codeLine; i <= lastUsingLine; i++)
+                for (int i = firstUsingLine; i <= lastUsingLine; i++)
                 {
                     string text = lines[i].Trim();
                     if (!text.StartsWith("using ") &&
@@ -111,16 +111,16 @@ namespace CR_Commenter
                 }
                 fullUsingCommentText += (isCpp ? "#pragma endregion" : "#endregion") + "\r\n";
                 bool equal = false;
-                if (codeLine > 0)
+                if (firstUsingLine > 0)
                 {
                     equal = true;
-                    string[] ls = StringHelper.SplitMultiLineText(fullUsingCommentText);
+                    string[] regionLines = StringHelper.SplitMultiLineText(fullUsingCommentText);
                     // Compares the document from the line before the first directive to the line
                     // after the last one with the rebuilt text. If they match, no edit is made, so
                     // running this repeatedly leaves the file unchanged.
-                    for (int j = codeLine - 1; j <= lastUsingLine + 1; ++j)
+                    for (int j = firstUsingLine - 1; j <= lastUsingLine + 1; ++j)
                     {
-                        if (lines[j] != ls[j - (codeLine - 1)])
+                        if (lines[j] != regionLines[j - (firstUsingLine - 1)])
                         {
                             equal = false;
                             break;
@@ -133,26 +133,26 @@ namespace CR_Commenter
                     // When an old region already wraps the block, the range grows by one line at
                     // each end to cover its #region and #endregion lines. It grows one more line
                     // for an adjacent blank line or #if DEBUG / #endif.
-                    if (regionStart && codeLine > 0 && lastUsingLine > codeLine)
+                    if (regionStart && firstUsingLine > 0 && lastUsingLine > firstUsingLine)
                     {
-                        if (lines[codeLine - 1].Length == 0 || lines[codeLine - 1] == "#if DEBUG")
+                        if (lines[firstUsingLine - 1].Length == 0 || lines[firstUsingLine - 1] == "#if DEBUG")
                         {
                             --remLine;
-                            --codeLine;
+                            --firstUsingLine;
                         }
                         if (lines[lastUsingLine + 1].Length == 0 || lines[lastUsingLine + 1] == "#endif")
                         {
                             --remLine;
                             ++lastUsingLine;
                         }
-                        --codeLine;
+                        --firstUsingLine;
                         ++lastUsingLine;
                     }
                     if (!regionStart)
                         remCollapsedRegionNames.Add("Using directives");
-                    // SetText takes 1-based lines, hence codeLine + 1. The end is lastUsingLine +
-                    // 2 so the whole last line, including its line break, is replaced.
-                    document.SetText(codeLine + 1, 1, lastUsingLine + 2, 1, fullUsingCommentText);
+                    // SetText takes 1-based lines, hence firstUsingLine + 1. The end is
+                    // lastUsingLine + 2 so the whole last line, including its line break, is replaced.
+                    document.SetText(firstUsingLine + 1, 1, lastUsingLine + 2, 1, fullUsingCommentText);
                 }
             }
             catch
@@ -389,9 +389,9 @@ namespace CR_Commenter
                     }
                 }
             }
-            foreach (LanguageElement elemN in elem.Nodes)
+            foreach (LanguageElement child in elem.Nodes)
             {
-                CollectRegions(elemN, regions);
+                CollectRegions(child, regions);
             }
         }
 

@@ -94,7 +94,7 @@ namespace CR_Commenter
 				if( activeSection == null)
 					return;
 			}
-			string[] sections = StringHelper.SplitMultiLineText( document.Text );
+			string[] lines = StringHelper.SplitMultiLineText( document.Text );
 			List<string> testMethodNames = new List<string>();
 			List<string> publicMethodNames = new List<string>();
 			int lastLineOfClass = activeSection.EndLine;
@@ -107,8 +107,8 @@ namespace CR_Commenter
 			int countFunctions = 0;
 			// Walks up from the class end to the first line starting with one tab and a closing
 			// brace, taken as the class's closing brace; stops at line 0 or past the text's end.
-			for( ; lastLineOfClass > 0 && lastLineOfClass < sections.Length && !sections[ lastLineOfClass].StartsWith("\t}"); lastLineOfClass--);
-			if( lastLineOfClass >= sections.Length || !sections[ lastLineOfClass].StartsWith("\t}"))
+			for( ; lastLineOfClass > 0 && lastLineOfClass < lines.Length && !lines[ lastLineOfClass].StartsWith("\t}"); lastLineOfClass--);
+			if( lastLineOfClass >= lines.Length || !lines[ lastLineOfClass].StartsWith("\t}"))
 			{
 				namespaceHint.Text = "Sorry, unable to add unit tests. File is not formated correctly!";
 				namespaceHint.PointToCaret();
@@ -121,7 +121,7 @@ namespace CR_Commenter
 				// enabled, otherwise Xunit.
 				CodeRush.Source.DeclareNamespaceReference(FeatureHotkey.Get(HotkeyType.GenerateNUnitTests).Enabled? "NUnit.Framework" : "Xunit");
 			
-				if( document.LineCount > sections.Length)
+				if( document.LineCount > lines.Length)
 					lastLineOfClass++;
 				
 				document.SetText( lastLineOfClass+1, 1, lastLineOfClass+1, 1, 
@@ -142,16 +142,16 @@ namespace CR_Commenter
 			else
 			{
 				int endOfTestClass = lastLineOfClass-5;
-				for( ; lastLineOfClass > 0 && !sections[ lastLineOfClass].StartsWith("\t\t}") && !sections[ lastLineOfClass].EndsWith("Tests") ; lastLineOfClass--);
+				for( ; lastLineOfClass > 0 && !lines[ lastLineOfClass].StartsWith("\t\t}") && !lines[ lastLineOfClass].EndsWith("Tests") ; lastLineOfClass--);
 				if( lastLineOfClass < endOfTestClass)
 				{
 					lastLineOfClass = endOfTestClass;
-					if(!sections[ lastLineOfClass ].Contains( "}" ))
+					if(!lines[ lastLineOfClass ].Contains( "}" ))
 						lastLineOfClass++;
-					if(!sections[ lastLineOfClass ].Contains( "}" ))
+					if(!lines[ lastLineOfClass ].Contains( "}" ))
 						lastLineOfClass++;
 				} // then
-				if(!sections[ lastLineOfClass ].Contains( "}" ))
+				if(!lines[ lastLineOfClass ].Contains( "}" ))
 				{
 					namespaceHint.Text = "Sorry, unable to find Tests class at the end of this file.";
 					namespaceHint.PointToCaret();
