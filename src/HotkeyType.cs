@@ -1,8 +1,7 @@
 namespace CR_Commenter
 {
     /// <summary>
-    /// Option switches looked up through FeatureHotkey.Get; the code in this document reads only
-    /// the region-related entries.
+    /// Hotkeys and option switches, looked up through FeatureHotkey.Get.
     /// </summary>
     public enum HotkeyType
     {
