@@ -31,6 +31,14 @@ namespace CR_Commenter
         }
 
         /// <summary>
+        /// An indented line ending in a semicolon, such as the rest of a directive split over lines.
+        /// </summary>
+        private static bool IsIndentedStatementEnd(string line)
+        {
+            return (line.StartsWith("\t") || line.StartsWith("  ")) && line.Trim().EndsWith(";");
+        }
+
+        /// <summary>
         /// Rewrites the leading using or include block as one sorted, de-duplicated region. remLine
         /// is moved up when a blank line or #if DEBUG / #endif next to an old region is swallowed.
         /// Any exception leaves the document untouched.
@@ -51,8 +59,7 @@ namespace CR_Commenter
                         if (firstUsingLine == -1) firstUsingLine = i;
                         lastUsingLine = i;
                     }
-                    else if ((lines[i].StartsWith("\t") || lines[i].StartsWith("  ")) &&
-                             text.EndsWith(";") && firstUsingLine >= 0)
+                    else if (IsIndentedStatementEnd(lines[i]) && firstUsingLine >= 0)
                     {
                         lastUsingLine = i;
                     }
@@ -89,8 +96,7 @@ namespace CR_Commenter
                         !text.StartsWith("#include")) continue;
                     // Indented lines ending in a semicolon that the scan counted in go on the
                     // directive above them, as they do when it is split over lines.
-                    while (i < lastUsingLine && !lines[i + 1].Trim().StartsWith("using") &&
-                           (lines[i + 1].StartsWith("\t") || lines[i + 1].StartsWith("  ")) && lines[i + 1].Trim().EndsWith(";"))
+                    while (i < lastUsingLine && !lines[i + 1].Trim().StartsWith("using") && IsIndentedStatementEnd(lines[i + 1]))
                         text += " " + lines[++i].Trim();
 
                     // Avoid comparing semi-colons
